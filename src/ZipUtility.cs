@@ -152,7 +152,7 @@ namespace TelteRo.ZipManager
         private static void ZipEntry(ZipOutputStream zip, string filename, string entryName)
         {
             // 計算 crc 值
-            ICSharpCode.SharpZipLib.Checksums.Crc32 crc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 
             // open filename
             FileStream fs = File.OpenRead(filename);

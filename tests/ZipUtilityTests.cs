@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
+using TelteRo.ZipManager;
+using Xunit;
+
+public class ZipUtilityTests : IDisposable
+{
+    private readonly string tmp = Directory.CreateTempSubdirectory().FullName;
+
+    public void Dispose() => Directory.Delete(tmp, true);
+
+    private string Write(string name, string text)
+    {
+        string path = Path.Combine(tmp, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
+        return path;
+    }
+
+    // 讀出 zip 內每個 entry 的名稱與內容
+    private static (string, string)[] Entries(string zipfile)
+    {
+        using var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(zipfile);
+        return zip.Cast<ZipEntry>()
+            .Select(e => (e.Name, new StreamReader(zip.GetInputStream(e)).ReadToEnd()))
+            .OrderBy(e => e.Name).ToArray();
+    }
+
+    [Fact]
+    public void ZipFile_HoldsOneEntryWithTheFilesBytes()
+    {
+        string src = Write("f.txt", "hello");
+        ZipUtility.ZipFile(src, Path.Combine(tmp, "f.zip"));
+        var entries = Entries(Path.Combine(tmp, "f.zip"));
+        Assert.Single(entries);
+        Assert.Equal("hello", entries[0].Item2);
+    }
+
+    [Fact]
+    public void UnZipFileTo_PutsSubfolderEntriesUnderTheFolder()
+    {
+        Write("in/sub/b.txt", "B");
+        ZipUtility.ZipDirectory(Path.Combine(tmp, "in"), Path.Combine(tmp, "d.zip"));
+        ZipUtility.UnZipFileTo(Path.Combine(tmp, "d.zip"), Path.Combine(tmp, "out"));
+        Assert.Equal("B", File.ReadAllText(Path.Combine(tmp, "out", "sub", "b.txt")));
+    }
+
+    [Fact]
+    public void UnZipFileTo_RefusesEmptyNamesAndEntriesOutsideTheFolder()
+    {
+        Assert.Equal("The zip file name is bogus",
+            Assert.Throws<ArgumentException>(() => ZipUtility.UnZipFileTo("", tmp)).Message);
+        Assert.Equal("Directory path must be a non-empty string",
+            Assert.Throws<ArgumentException>(() => ZipUtility.UnZipFileTo(Path.Combine(tmp, "e.zip"), "")).Message);
+
+        string zipfile = Path.Combine(tmp, "evil.zip");
+        using (var zip = new ZipOutputStream(File.Create(zipfile)))
+        {
+            zip.NameTransform = null;
+            zip.PutNextEntry(new ZipEntry("../x.txt"));
+            zip.Write(Encoding.UTF8.GetBytes("x"));
+        }
+        Assert.Throws<IOException>(() => ZipUtility.UnZipFileTo(zipfile, Path.Combine(tmp, "out")));
+        Assert.False(File.Exists(Path.Combine(tmp, "x.txt")));
+    }
+}
