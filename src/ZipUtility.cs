@@ -42,7 +42,7 @@ namespace TelteRo.ZipManager
                 ZipEntry theEntry;
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    UnZipEntry(s, theEntry, theEntry.Name);
+                    UnZipEntry(s, theEntry, sDirectory + Path.DirectorySeparatorChar + theEntry.Name);
                 }
                 s.Close();
             }

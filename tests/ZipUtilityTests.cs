@@ -40,6 +40,18 @@ public class ZipUtilityTests : IDisposable
     }
 
     [Fact]
+    public void UnZipFile_PutsEveryEntryUnderTheFolder()
+    {
+        Write("in/a.txt", "A");
+        Write("in/sub/b.txt", "B");
+        ZipUtility.ZipDirectory(Path.Combine(tmp, "in"), Path.Combine(tmp, "d.zip"));
+        string outDir = Path.Combine(tmp, "out");
+        ZipUtility.UnZipFile(Path.Combine(tmp, "d.zip"), outDir);
+        Assert.Equal("A", File.ReadAllText(Path.Combine(outDir, "a.txt")));
+        Assert.Equal("B", File.ReadAllText(Path.Combine(outDir, "sub", "b.txt")));
+    }
+
+    [Fact]
     public void UnZipFileTo_PutsSubfolderEntriesUnderTheFolder()
     {
         Write("in/sub/b.txt", "B");
