@@ -130,7 +130,7 @@ namespace TelteRo.ZipManager
             foreach (string file in Directory.GetFiles(dir))
             {
                 // on with the entry name
-                string entryName = file.Replace(parent, String.Empty);
+                string entryName = file.Substring(parent.Length);
                 // put the zip entry in.
                 ZipEntry(zip, file, entryName);
             }

@@ -52,6 +52,28 @@ public class ZipUtilityTests : IDisposable
     }
 
     [Fact]
+    public void ZipDirectory_NamesEntriesRelativeToTheFolder()
+    {
+        Write("data/metadata.csv", "m");
+        Write("data/data.txt", "d");
+        Write("data/sub/data.bin", "s");
+        // 以相對路徑呼叫, 如同 "dotnet run --project example -- ZipDirectory data d.zip"
+        Environment.CurrentDirectory = tmp;
+        ZipUtility.ZipDirectory("data", Path.Combine(tmp, "d.zip"));
+        Assert.Equal(new[] { ("data.txt", "d"), ("metadata.csv", "m"), ("sub/data.bin", "s") },
+            Entries(Path.Combine(tmp, "d.zip")));
+    }
+
+    [Fact]
+    public void ZipDirectory_RefusesEmptyNames()
+    {
+        Assert.Equal("The zip file name is bogus",
+            Assert.Throws<ArgumentException>(() => ZipUtility.ZipDirectory(tmp, "")).Message);
+        Assert.Equal("Directory path must be a non-empty string",
+            Assert.Throws<ArgumentException>(() => ZipUtility.ZipDirectory("", Path.Combine(tmp, "d.zip"))).Message);
+    }
+
+    [Fact]
     public void UnZipFileTo_PutsSubfolderEntriesUnderTheFolder()
     {
         Write("in/sub/b.txt", "B");
