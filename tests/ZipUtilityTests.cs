@@ -93,7 +93,6 @@ public class ZipUtilityTests : IDisposable
         string zipfile = Path.Combine(tmp, "evil.zip");
         using (var zip = new ZipOutputStream(File.Create(zipfile)))
         {
-            zip.NameTransform = null;
             zip.PutNextEntry(new ZipEntry("../x.txt"));
             zip.Write(Encoding.UTF8.GetBytes("x"));
         }
