@@ -16,7 +16,7 @@ namespace TelteRo.ZipManager
         {
             try
             {
-                ZipOutputStream zip = new ZipOutputStream(File.Create(sZipFile));
+                using ZipOutputStream zip = new ZipOutputStream(File.Create(sZipFile));
                 zip.SetLevel(6);
                 ZipEntry(zip, sSrcFile);
                 zip.Finish();
@@ -38,11 +38,17 @@ namespace TelteRo.ZipManager
         {
             try
             {
-                ZipInputStream s = new ZipInputStream(File.OpenRead(sZipFile));
+                using ZipInputStream s = new ZipInputStream(File.OpenRead(sZipFile));
                 ZipEntry theEntry;
+                string baseFullPath = Path.GetFullPath(sDirectory);
+                if (!baseFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    baseFullPath += Path.DirectorySeparatorChar;
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    UnZipEntry(s, theEntry, sDirectory + Path.DirectorySeparatorChar + theEntry.Name);
+                    string fullPath = sDirectory + Path.DirectorySeparatorChar + theEntry.Name;
+                    if (!Path.GetFullPath(fullPath).StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
+                        throw new IOException("Zip entry '" + theEntry.Name + "' is outside the output directory");
+                    UnZipEntry(s, theEntry, fullPath);
                 }
                 s.Close();
             }
@@ -69,7 +75,7 @@ namespace TelteRo.ZipManager
             try
             {
                 // 建立一個ZipOutputStream
-                ZipOutputStream zip = new ZipOutputStream(File.Create(zipfile));
+                using ZipOutputStream zip = new ZipOutputStream(File.Create(zipfile));
                 zip.SetLevel(6);
                 // Recursively iterate through the directory passed in adding files as we go
                 ZipDirectory(zip, directory, directory);
@@ -95,7 +101,7 @@ namespace TelteRo.ZipManager
 
             try
             {
-                ZipInputStream s = new ZipInputStream(File.OpenRead(zipfile));
+                using ZipInputStream s = new ZipInputStream(File.OpenRead(zipfile));
 
                 ZipEntry theEntry;
 
@@ -198,7 +204,7 @@ namespace TelteRo.ZipManager
 
             // Unzip file in buffered chunks. This is just as fast as unpacking
             // to a buffer the full size of the file, but does not waste memory.
-            FileStream streamWriter = File.Create(path);
+            using FileStream streamWriter = File.Create(path);
 
             int size = -1;
             byte[] data = new byte[2048];

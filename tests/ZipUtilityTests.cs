@@ -49,6 +49,11 @@ public class ZipUtilityTests : IDisposable
         ZipUtility.UnZipFile(Path.Combine(tmp, "d.zip"), outDir);
         Assert.Equal("A", File.ReadAllText(Path.Combine(outDir, "a.txt")));
         Assert.Equal("B", File.ReadAllText(Path.Combine(outDir, "sub", "b.txt")));
+
+        using (var zip = new ZipOutputStream(File.Create(Path.Combine(tmp, "up.zip"))))
+            zip.PutNextEntry(new ZipEntry("../x.txt"));
+        Assert.Throws<IOException>(() => ZipUtility.UnZipFile(Path.Combine(tmp, "up.zip"), outDir));
+        Assert.False(File.Exists(Path.Combine(tmp, "x.txt")));
     }
 
     [Fact]
