@@ -111,8 +111,7 @@ namespace TelteRo.ZipManager
 
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    string fullPath;
-                    fullPath = outputDirectory + Path.DirectorySeparatorChar + theEntry.Name;
+                    string fullPath = outputDirectory + Path.DirectorySeparatorChar + theEntry.Name;
                     string resolvedPath = Path.GetFullPath(fullPath);
                     if (!resolvedPath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
                         throw new IOException("Zip entry '" + theEntry.Name + "' is outside the output directory");
